@@ -23,13 +23,6 @@ namespace MineSweeperChaos.Tests
     {
         public const int EASY = 0, NORMAL = 1, HARD = 2;
 
-        public struct Cell
-        {
-            public FieldBlock.FIELD_STATE State;
-            public int Value;
-            public Color Color;
-        }
-
         /// <summary>Runs the queued reads at the start of a frame, each on a later frame than the one before it.</summary>
         private class Probe : GameComponent
         {
@@ -51,7 +44,7 @@ namespace MineSweeperChaos.Tests
         private Exception _gameFailure;
 
         public Game1 Game;
-        public Cell[,] StartBoard;
+        public FieldBlock[,] StartBoard;
         public Rectangle StartBounds;
         public string StartState;
         public int StartRestMines;
@@ -147,18 +140,19 @@ namespace MineSweeperChaos.Tests
             return On(() => (int)F("game_init_mines") - ((int)F("setFlagCounter") + Effect._flags.Count));
         }
 
-        public Cell[,] Board()
+        /// <summary>A copy of the cells of the board in play.</summary>
+        public FieldBlock[,] Board()
         {
             return On(() =>
             {
                 FieldBlock[,] blocks = (FieldBlock[,])F("fieldBlock");
                 Point size = (Point)F("game_field");
-                Cell[,] cells = new Cell[size.X, size.Y];
+                FieldBlock[,] cells = new FieldBlock[size.X, size.Y];
                 for (int i = 0; i < size.X; ++i)
                 {
                     for (int j = 0; j < size.Y; ++j)
                     {
-                        cells[i, j] = new Cell { State = blocks[i, j].state, Value = blocks[i, j].value, Color = blocks[i, j].color };
+                        cells[i, j] = new FieldBlock { state = blocks[i, j].state, value = blocks[i, j].value, color = blocks[i, j].color };
                     }
                 }
                 return cells;

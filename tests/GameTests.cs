@@ -19,7 +19,7 @@ namespace MineSweeperChaos.Tests
             g = fixture;
         }
 
-        private static IEnumerable<Point> Cells(Cell[,] board)
+        private static IEnumerable<Point> Cells(FieldBlock[,] board)
         {
             for (int j = 0; j < board.GetLength(1); ++j)
                 for (int i = 0; i < board.GetLength(0); ++i)
@@ -27,34 +27,34 @@ namespace MineSweeperChaos.Tests
         }
 
         /// <summary>The cell and its neighbours on the board.</summary>
-        private static IEnumerable<Point> Around(Cell[,] board, Point p)
+        private static IEnumerable<Point> Around(FieldBlock[,] board, Point p)
         {
             return Cells(board).Where(c => System.Math.Abs(c.X - p.X) <= 1 && System.Math.Abs(c.Y - p.Y) <= 1);
         }
 
-        private static bool IsMine(Cell[,] board, Point p)
+        private static bool IsMine(FieldBlock[,] board, Point p)
         {
-            return board[p.X, p.Y].Value == FieldBlock.FIELD_VALUE_MINE;
+            return board[p.X, p.Y].value == FieldBlock.FIELD_VALUE_MINE;
         }
 
         /// <summary>A numbered cell, so that opening it opens it alone.</summary>
-        private static Point Number(Cell[,] board, int skip = 0)
+        private static Point Number(FieldBlock[,] board, int skip = 0)
         {
-            return Cells(board).Where(c => board[c.X, c.Y].Value >= 1).Skip(skip).First();
+            return Cells(board).Where(c => board[c.X, c.Y].value >= 1).Skip(skip).First();
         }
 
         [Fact]
         public void StartsOnHardReadyWithNinetyNineMinesAndRightCounts()
         {
-            Cell[,] board = g.StartBoard;
+            FieldBlock[,] board = g.StartBoard;
             Assert.Equal(30, board.GetLength(0));
             Assert.Equal(16, board.GetLength(1));
             Assert.Equal(99, Cells(board).Count(c => IsMine(board, c)));
             foreach (Point c in Cells(board).Where(c => !IsMine(board, c)))
             {
-                Assert.Equal(Around(board, c).Count(a => IsMine(board, a)), board[c.X, c.Y].Value);
+                Assert.Equal(Around(board, c).Count(a => IsMine(board, a)), board[c.X, c.Y].value);
             }
-            Assert.All(Cells(board), c => Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, board[c.X, c.Y].State));
+            Assert.All(Cells(board), c => Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, board[c.X, c.Y].state));
             Assert.Equal(new Point(498, 317), g.StartBounds.Size);
             Assert.Equal("READY", g.StartState);
             Assert.Equal(99, g.StartRestMines);
@@ -64,8 +64,8 @@ namespace MineSweeperChaos.Tests
         public void OpeningAZeroFloodsAndStartsPlay()
         {
             g.Restart(HARD);
-            Cell[,] board = g.Board();
-            Point zero = Cells(board).First(c => board[c.X, c.Y].Value == 0);
+            FieldBlock[,] board = g.Board();
+            Point zero = Cells(board).First(c => board[c.X, c.Y].value == 0);
             g.ClickCell(zero);
 
             HashSet<Point> expected = new HashSet<Point>();
@@ -73,13 +73,13 @@ namespace MineSweeperChaos.Tests
             while (todo.Count > 0)
             {
                 Point p = todo.Pop();
-                if (expected.Add(p) && board[p.X, p.Y].Value == 0)
+                if (expected.Add(p) && board[p.X, p.Y].value == 0)
                 {
                     foreach (Point a in Around(board, p)) todo.Push(a);
                 }
             }
-            Cell[,] after = g.Board();
-            Assert.All(Cells(after), c => Assert.Equal(expected.Contains(c) ? FieldBlock.FIELD_STATE.OPEN : FieldBlock.FIELD_STATE.CLOSE, after[c.X, c.Y].State));
+            FieldBlock[,] after = g.Board();
+            Assert.All(Cells(after), c => Assert.Equal(expected.Contains(c) ? FieldBlock.FIELD_STATE.OPEN : FieldBlock.FIELD_STATE.CLOSE, after[c.X, c.Y].state));
             Assert.Equal("PLAY", g.State("gameState"));
         }
 
@@ -87,7 +87,7 @@ namespace MineSweeperChaos.Tests
         public void AMineAfterTheFirstSecondEndsTheGame()
         {
             g.Restart(HARD);
-            Cell[,] board = g.Board();
+            FieldBlock[,] board = g.Board();
             Point wrongFlag = Number(board, 1);
             Point mine = Cells(board).First(c => IsMine(board, c));
             g.ClickCell(Number(board));
@@ -97,11 +97,11 @@ namespace MineSweeperChaos.Tests
 
             Assert.Equal("GAME_OVER", g.State("gameState"));
             Assert.Equal("GAMEOVER", g.State("smileState"));
-            Cell[,] after = g.Board();
-            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_SELECTED, after[mine.X, mine.Y].Value);
-            Assert.All(Cells(after).Where(c => IsMine(board, c)), c => Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[c.X, c.Y].State));
-            Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[wrongFlag.X, wrongFlag.Y].State);
-            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_MISS, after[wrongFlag.X, wrongFlag.Y].Value);
+            FieldBlock[,] after = g.Board();
+            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_SELECTED, after[mine.X, mine.Y].value);
+            Assert.All(Cells(after).Where(c => IsMine(board, c)), c => Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[c.X, c.Y].state));
+            Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[wrongFlag.X, wrongFlag.Y].state);
+            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_MISS, after[wrongFlag.X, wrongFlag.Y].value);
         }
 
         [Fact]
@@ -110,14 +110,14 @@ namespace MineSweeperChaos.Tests
             g.Restart(HARD);
             Point cell = new Point(10, 8);
             g.ClickCell(cell, 3);
-            Assert.Equal(FieldBlock.FIELD_STATE.FLAG, g.Board()[cell.X, cell.Y].State);
+            Assert.Equal(FieldBlock.FIELD_STATE.FLAG, g.Board()[cell.X, cell.Y].state);
             Assert.Equal("PLAY", g.State("gameState"));
             Assert.Equal(98, g.RestMines());
             Body flag = g.On(() => g.Effect._flags.Single().Body);
             Assert.True(g.On(() => flag.IsStatic));
 
             g.ClickCell(cell, 3);
-            Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, g.Board()[cell.X, cell.Y].State);
+            Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, g.Board()[cell.X, cell.Y].state);
             Assert.Equal(98, g.RestMines());
             float top = g.On(() => flag.Position.Y);
             g.Frames(30);
@@ -137,16 +137,16 @@ namespace MineSweeperChaos.Tests
         public void AChordOpensOnlyOnASatisfiedNumberAndItsGrenadeScattersObjects()
         {
             g.Restart(HARD);
-            Cell[,] board = g.Board();
-            Point number = Cells(board).First(c => board[c.X, c.Y].Value >= 1
+            FieldBlock[,] board = g.Board();
+            Point number = Cells(board).First(c => board[c.X, c.Y].value >= 1
                 && Around(board, c).Count(a => !IsMine(board, a)) > 1);
             List<Point> around = Around(board, number).ToList();
             g.ClickCell(number);
             g.Frames(30);
 
             Chord(number);
-            Cell[,] unsatisfied = g.Board();
-            Assert.Equal(1, Cells(unsatisfied).Count(c => unsatisfied[c.X, c.Y].State == FieldBlock.FIELD_STATE.OPEN));
+            FieldBlock[,] unsatisfied = g.Board();
+            Assert.Equal(1, Cells(unsatisfied).Count(c => unsatisfied[c.X, c.Y].state == FieldBlock.FIELD_STATE.OPEN));
             Assert.Equal(0, g.On(() => g.Effect._grenades.Count));
 
             foreach (Point mine in around.Where(a => IsMine(board, a)))
@@ -154,8 +154,8 @@ namespace MineSweeperChaos.Tests
                 g.ClickCell(mine, 3);
             }
             Chord(number);
-            Cell[,] after = g.Board();
-            Assert.All(around.Where(a => !IsMine(board, a)), a => Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[a.X, a.Y].State));
+            FieldBlock[,] after = g.Board();
+            Assert.All(around.Where(a => !IsMine(board, a)), a => Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[a.X, a.Y].state));
             Assert.Equal("PLAY", g.State("gameState"));
 
             // The frame that the grenade goes off, a moving body near it gets a push away from it.
@@ -185,8 +185,8 @@ namespace MineSweeperChaos.Tests
             g.Restart(EASY);
             for (int clicks = 0; clicks < 81; ++clicks)
             {
-                Cell[,] board = g.Board();
-                Point[] closed = Cells(board).Where(c => board[c.X, c.Y].State == FieldBlock.FIELD_STATE.CLOSE && !IsMine(board, c)).ToArray();
+                FieldBlock[,] board = g.Board();
+                Point[] closed = Cells(board).Where(c => board[c.X, c.Y].state == FieldBlock.FIELD_STATE.CLOSE && !IsMine(board, c)).ToArray();
                 if (closed.Length == 0) break;
                 g.ClickCell(closed[0]);
             }
@@ -205,8 +205,8 @@ namespace MineSweeperChaos.Tests
 
             Assert.Equal("READY", g.State("gameState"));
             Assert.Equal("UP", g.State("smileState"));
-            Cell[,] after = g.Board();
-            Assert.All(Cells(after), c => Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, after[c.X, c.Y].State));
+            FieldBlock[,] after = g.Board();
+            Assert.All(Cells(after), c => Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, after[c.X, c.Y].state));
             Assert.NotSame(before, g.On(() => g.Effect));
             Assert.Equal(0, g.On(() => g.Effect._boxes.Count));
         }
@@ -219,7 +219,7 @@ namespace MineSweeperChaos.Tests
             {
                 g.Restart(level);
                 Assert.Equal(name, g.State("gameLevel"));
-                Cell[,] board = g.Board();
+                FieldBlock[,] board = g.Board();
                 Assert.Equal(new Point(width, height), new Point(board.GetLength(0), board.GetLength(1)));
                 Assert.Equal(mines, Cells(board).Count(c => IsMine(board, c)));
                 Assert.Equal(mines, g.RestMines());
@@ -242,34 +242,34 @@ namespace MineSweeperChaos.Tests
         public void EveryTenSecondsOpenNumbersAreDugOut()
         {
             g.Restart(HARD);
-            Cell[,] board = g.Board();
-            g.ClickCell(Cells(board).First(c => board[c.X, c.Y].Value == 0));
-            Cell[,] before = g.Board();
+            FieldBlock[,] board = g.Board();
+            g.ClickCell(Cells(board).First(c => board[c.X, c.Y].value == 0));
+            FieldBlock[,] before = g.Board();
             g.WaitUntil(() => g.Effect._numbers.Count > 0, 2000);
 
-            Cell[,] after = g.Board();
-            Point[] dug = Cells(after).Where(c => before[c.X, c.Y].Value >= 1 && after[c.X, c.Y].Value == before[c.X, c.Y].Value * -10).ToArray();
+            FieldBlock[,] after = g.Board();
+            Point[] dug = Cells(after).Where(c => before[c.X, c.Y].value >= 1 && after[c.X, c.Y].value == before[c.X, c.Y].value * -10).ToArray();
             Assert.Equal(g.On(() => g.Effect._numbers.Count), dug.Length);
-            Assert.All(dug, c => Assert.Equal(FieldBlock.numberColor[before[c.X, c.Y].Value - 1], after[c.X, c.Y].Color));
+            Assert.All(dug, c => Assert.Equal(FieldBlock.numberColor[before[c.X, c.Y].value - 1], after[c.X, c.Y].color));
         }
 
         [Fact]
         public void AMineInTheFirstSecondSurvivesAndBlowsOpenItsSurroundings()
         {
             g.Restart(HARD);
-            Cell[,] board = g.Board();
+            FieldBlock[,] board = g.Board();
             Point mine = Cells(board).First(c => IsMine(board, c));
             g.ClickCell(mine);
-            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_BAKUHATUATOTI, g.Board()[mine.X, mine.Y].Value);
+            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_BAKUHATUATOTI, g.Board()[mine.X, mine.Y].value);
             Assert.Equal(1, g.On(() => g.Effect._mines.Count));
 
             g.WaitUntil(() => g.Effect._mines.Count == 0, 300);
             g.Frames(2);
-            Cell[,] after = g.Board();
+            FieldBlock[,] after = g.Board();
             Assert.All(Around(board, mine), a =>
             {
-                Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[a.X, a.Y].State);
-                Assert.Equal(new Color(127, 127, 127), after[a.X, a.Y].Color);
+                Assert.Equal(FieldBlock.FIELD_STATE.OPEN, after[a.X, a.Y].state);
+                Assert.Equal(new Color(127, 127, 127), after[a.X, a.Y].color);
             });
             Assert.Equal(99 - Around(board, mine).Count(a => IsMine(board, a)), g.RestMines());
             Assert.Equal("PLAY", g.State("gameState"));
@@ -291,8 +291,8 @@ namespace MineSweeperChaos.Tests
             g.Up(1);
 
             Assert.Null(g.On(() => g.Effect._mousePickSpring));
-            Cell[,] after = g.Board();
-            Assert.All(Cells(after), c => Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, after[c.X, c.Y].State));
+            FieldBlock[,] after = g.Board();
+            Assert.All(Cells(after), c => Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, after[c.X, c.Y].state));
         }
 
         [Fact]
@@ -314,13 +314,13 @@ namespace MineSweeperChaos.Tests
             g.Key("F2");
             Assert.Equal("* Mine Sweeper Chaos", g.On(() => g.Game.Window.Title));
             g.Restart(HARD);
-            Cell[,] board = g.Board();
+            FieldBlock[,] board = g.Board();
             Point mine = Cells(board).First(c => IsMine(board, c));
             g.ClickCell(Number(board));
             g.WaitUntil(() => (int)g.F("gameFinishTimeScore") >= 1, 300);
             g.ClickCell(mine);
             Assert.Equal("PLAY", g.State("gameState"));
-            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_BAKUHATUATOTI, g.Board()[mine.X, mine.Y].Value);
+            Assert.Equal(FieldBlock.FIELD_VALUE_MINE_BAKUHATUATOTI, g.Board()[mine.X, mine.Y].value);
 
             g.Key("F2");
             Assert.Equal("Mine Sweeper Chaos", g.On(() => g.Game.Window.Title));
