@@ -443,12 +443,14 @@ namespace MineSweeperChaos
                 }
                 else if (smileState == SMILE_STATE.SURPRISE && mouseState.LeftButton == ButtonState.Released)
                 {
+                    // The release ends the press wherever it happens, also off the board when the
+                    // cursor left it in the same frame.
+                    smileState = SMILE_STATE.UP;
                     if (gameState == GAME_STATE.READY || gameState == GAME_STATE.PLAY)
                     {
                         if (FIELD_ZERO_POS.X <= mouseState.X && mouseState.X <= FIELD_ZERO_POS.X + game_field.X * FIELD_BLOCK_SIZE - 1
                             && FIELD_ZERO_POS.Y <= mouseState.Y && mouseState.Y <= FIELD_ZERO_POS.Y + game_field.Y * FIELD_BLOCK_SIZE - 1)
                         {
-                            smileState = SMILE_STATE.UP;
                             if (gameState == GAME_STATE.READY)
                             {
                                 gameState = GAME_STATE.PLAY;
@@ -692,7 +694,7 @@ namespace MineSweeperChaos
 			}
 
             // The pressed look follows the cursor cell with no bounds check. This relies on Update
-            // dropping SURPRISE once the cursor leaves the board.
+            // dropping SURPRISE once the cursor leaves the board or the button is let go.
             if (smileState == SMILE_STATE.SURPRISE)
             {
                 int i = (int)((mouseState.X - FIELD_ZERO_POS.X) / FIELD_BLOCK_SIZE);

@@ -66,6 +66,18 @@ namespace MineSweeperChaos.Tests
             g.Restart(HARD);
             FieldBlock[,] board = g.Board();
             Point zero = Cells(board).First(c => board[c.X, c.Y].value == 0);
+
+            // A press let go right of the board, in the frame that the cursor leaves it, opens nothing.
+            g.Move(CellPoint(zero));
+            g.Down(1);
+            Rectangle bounds = g.On(() => g.Game.Window.ClientBounds);
+            Xdo("mousemove", (bounds.X + 492).ToString(), (bounds.Y + 100).ToString(),
+                "mousemove_relative", "0", "1", "mousemove_relative", "--", "0", "-1", "mouseup", "1");
+            g.Frames(3);
+            Assert.Equal("UP", g.State("smileState"));
+            FieldBlock[,] released = g.Board();
+            Assert.All(Cells(released), c => Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, released[c.X, c.Y].state));
+
             g.ClickCell(zero);
 
             HashSet<Point> expected = new HashSet<Point>();
