@@ -416,8 +416,8 @@ namespace MineSweeperChaos
                             else if (fieldBlock[fieldMousePos.X, fieldMousePos.Y].state == FieldBlock.FIELD_STATE.FLAG)
                             {
                                 // Removing a flag frees its physics body to fall rather than
-                                // deleting it. The body stays in effect._flags, so the rest-mine
-                                // counter still counts it.
+                                // deleting it. The body stays in effect._flags, but the rest-mine
+                                // counter counts only the flags still standing.
                                 fieldBlock[fieldMousePos.X, fieldMousePos.Y].state = FieldBlock.FIELD_STATE.CLOSE;
                                 for (int i = 0; i < effect._flags.Count; ++i)
                                 {
@@ -482,9 +482,9 @@ namespace MineSweeperChaos
             }
 
             // Each exploded mine position is turned back into a cell, and its 3x3 area is forced
-            // open and darkened. A closed mine in that area adds to setFlagCounter, so the
-            // rest-mine counter stays right even though it was never flagged. A cell caught by
-            // several blasts is halved again each time.
+            // open and darkened. A closed or flagged mine in that area adds to setFlagCounter, so
+            // the rest-mine counter stays right once a flag on it falls and no longer counts. A
+            // cell caught by several blasts is halved again each time.
             for (int idx = 0; idx < effect._mineExplodedVecs.Count; ++idx)
             {
                 Point tempPos = new Point((int)((effect._mineExplodedVecs[idx].X - FIELD_ZERO_POS.X) / FIELD_BLOCK_SIZE),
@@ -492,7 +492,7 @@ namespace MineSweeperChaos
                 foreach (Point pos in getAround9PosList(tempPos))
                 {
                     //  地雷だったものが、順番に、open になる。
-                    if (fieldBlock[pos.X, pos.Y].state == FieldBlock.FIELD_STATE.CLOSE && fieldBlock[pos.X, pos.Y].value == FieldBlock.FIELD_VALUE_MINE)
+                    if (fieldBlock[pos.X, pos.Y].state != FieldBlock.FIELD_STATE.OPEN && fieldBlock[pos.X, pos.Y].value == FieldBlock.FIELD_VALUE_MINE)
                     {
                         setFlagCounter++;
                     }
@@ -718,7 +718,8 @@ namespace MineSweeperChaos
             }
 
             //  残り地雷
-            int restMine = game_init_mines - (setFlagCounter + effect._flags.Count);
+            // A flag counts while it stands on the board. Once its body is let fall, it marks no cell.
+            int restMine = game_init_mines - (setFlagCounter + effect._flags.FindAll(flag => flag.Body.IsStatic).Count);
             DrawNumber(REST_MINES_POS + new Vector2(0 * NUMBER_SIZE_WIDTH, 0), Math.Abs(restMine) / 100);
             DrawNumber(REST_MINES_POS + new Vector2(1 * NUMBER_SIZE_WIDTH, 0), Math.Abs(restMine) % 100 / 10);
             DrawNumber(REST_MINES_POS + new Vector2(2 * NUMBER_SIZE_WIDTH, 0), Math.Abs(restMine) % 10);
@@ -883,8 +884,8 @@ namespace MineSweeperChaos
                         fieldBlock[p.X, p.Y].value = FieldBlock.FIELD_VALUE_MINE_BAKUHATUATOTI;     //  寸前の地雷を描画
                         fieldBlock[p.X, p.Y].state = FieldBlock.FIELD_STATE.OPEN;
 
-                        // The blown mine counts toward the remaining total the same way a correct
-                        // flag would.
+                        // The blown mine counts toward the remaining total in place of its flag,
+                        // whose body the click let fall.
                         setFlagCounter += 1;    //  爆弾を置く場所が分かっている状態なので、残りの地雷に含めていい。
 
                         //  物理演算（爆破）
@@ -1133,7 +1134,7 @@ namespace MineSweeperChaos
             }
             // The physics screen is rebuilt on every restart, so every falling block, flag, mine,
             // number and grenade from the last game goes with the old screen. The rest-mine
-            // counter reads effect._flags.Count, which also restarts at the new screen's count.
+            // counter reads the standing flags in effect._flags, which restart with the new screen.
             // Update and Draw both use effect without a null check, so LoadContent must call this
             // method before the first frame.
             effect = new EffectMain();

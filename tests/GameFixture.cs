@@ -137,7 +137,7 @@ namespace MineSweeperChaos.Tests
 
         public int RestMines()
         {
-            return On(() => (int)F("game_init_mines") - ((int)F("setFlagCounter") + Effect._flags.Count));
+            return On(() => (int)F("game_init_mines") - ((int)F("setFlagCounter") + Effect._flags.FindAll(flag => flag.Body.IsStatic).Count));
         }
 
         /// <summary>A copy of the cells of the board in play.</summary>

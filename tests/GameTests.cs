@@ -130,7 +130,7 @@ namespace MineSweeperChaos.Tests
 
             g.ClickCell(cell, 3);
             Assert.Equal(FieldBlock.FIELD_STATE.CLOSE, g.Board()[cell.X, cell.Y].state);
-            Assert.Equal(98, g.RestMines());
+            Assert.Equal(99, g.RestMines());
             float top = g.On(() => flag.Position.Y);
             g.Frames(30);
             Assert.True(g.On(() => flag.Position.Y) > top + 3);
