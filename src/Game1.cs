@@ -487,9 +487,9 @@ namespace MineSweeperChaos
             // cell caught by several blasts is halved again each time.
             for (int idx = 0; idx < effect._mineExplodedVecs.Count; ++idx)
             {
-                Point tempPos = new Point((int)((effect._mineExplodedVecs[idx].X - FIELD_ZERO_POS.X) / FIELD_BLOCK_SIZE),
+                Point explodedPos = new Point((int)((effect._mineExplodedVecs[idx].X - FIELD_ZERO_POS.X) / FIELD_BLOCK_SIZE),
                                           (int)((effect._mineExplodedVecs[idx].Y - FIELD_ZERO_POS.Y) / FIELD_BLOCK_SIZE));
-                foreach (Point pos in getAround9PosList(tempPos))
+                foreach (Point pos in getAround9PosList(explodedPos))
                 {
                     //  地雷だったものが、順番に、open になる。
                     if (fieldBlock[pos.X, pos.Y].state != FieldBlock.FIELD_STATE.OPEN && fieldBlock[pos.X, pos.Y].value == FieldBlock.FIELD_VALUE_MINE)
@@ -772,25 +772,25 @@ namespace MineSweeperChaos
                     int diggingCount = (rand.Next(10)+1);
                     while(diggingCount-- > 0 && diggingList.Count > 0)
                     {
-                        int listLen = rand.Next(diggingList.Count);
+                        int diggingIndex = rand.Next(diggingList.Count);
                         // The +8 is half of FIELD_BLOCK_SIZE, so the loose number spawns at the
                         // tile's centre.
-                        Vector2 diggingScreenPos = FIELD_ZERO_POS + new Vector2(diggingList[listLen].X * FIELD_BLOCK_SIZE + 8, diggingList[listLen].Y * FIELD_BLOCK_SIZE + 8);
+                        Vector2 diggingScreenPos = FIELD_ZERO_POS + new Vector2(diggingList[diggingIndex].X * FIELD_BLOCK_SIZE + 8, diggingList[diggingIndex].Y * FIELD_BLOCK_SIZE + 8);
                         ObjectNumber number = new ObjectNumber(diggingScreenPos);
-                        number.Load(fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].value, _screenManager.GraphicsDevice, effect.PhysicsSimulator, _screenManager.ContentManager);
+                        number.Load(fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].value, _screenManager.GraphicsDevice, effect.PhysicsSimulator, _screenManager.ContentManager);
                         effect._numbers.Add(number);
 
                         //  色を設定
-                        fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].color = new Color(
-                            (byte)(FieldBlock.numberColor[(fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].value - 1)].R * (fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].color.R / 255.0f)),
-                            (byte)(FieldBlock.numberColor[(fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].value - 1)].G * (fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].color.G / 255.0f)),
-                            (byte)(FieldBlock.numberColor[(fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].value - 1)].B * (fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].color.B / 255.0f)));
+                        fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].color = new Color(
+                            (byte)(FieldBlock.numberColor[(fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].value - 1)].R * (fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].color.R / 255.0f)),
+                            (byte)(FieldBlock.numberColor[(fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].value - 1)].G * (fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].color.G / 255.0f)),
+                            (byte)(FieldBlock.numberColor[(fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].value - 1)].B * (fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].color.B / 255.0f)));
                         
                         //  掘られた値に変更
-                        fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].value = fieldBlock[diggingList[listLen].X, diggingList[listLen].Y].value * -10;  //  値を負に変更
+                        fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].value = fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].value * -10;  //  値を負に変更
 
                         //  掘った場所は掘れないので、掘ったリストから除外する
-                        diggingList.RemoveAt(listLen);
+                        diggingList.RemoveAt(diggingIndex);
 
                     }
                 }
@@ -824,12 +824,12 @@ namespace MineSweeperChaos
             {
                 if (gameState == GAME_STATE.READY || gameState == GAME_STATE.PLAY)
                 {
-                    Point fieldMousePos2 = new Point((mouseState.X - (int)FIELD_ZERO_POS.X) / FIELD_BLOCK_SIZE, (mouseState.Y - (int)FIELD_ZERO_POS.Y) / FIELD_BLOCK_SIZE);
-                    if (fieldMousePos2.X >= 0 && fieldMousePos2.Y >= 0 && (fieldMousePos2.X + 1) <= game_field.X && (fieldMousePos2.Y + 1) <= game_field.Y
-                        && fieldBlock[fieldMousePos2.X, fieldMousePos2.Y].state == FieldBlock.FIELD_STATE.OPEN
-                        && 1 <= fieldBlock[fieldMousePos2.X, fieldMousePos2.Y].value && fieldBlock[fieldMousePos2.X, fieldMousePos2.Y].value <= 8)
+                    Point fieldMousePos = new Point((mouseState.X - (int)FIELD_ZERO_POS.X) / FIELD_BLOCK_SIZE, (mouseState.Y - (int)FIELD_ZERO_POS.Y) / FIELD_BLOCK_SIZE);
+                    if (fieldMousePos.X >= 0 && fieldMousePos.Y >= 0 && (fieldMousePos.X + 1) <= game_field.X && (fieldMousePos.Y + 1) <= game_field.Y
+                        && fieldBlock[fieldMousePos.X, fieldMousePos.Y].state == FieldBlock.FIELD_STATE.OPEN
+                        && 1 <= fieldBlock[fieldMousePos.X, fieldMousePos.Y].value && fieldBlock[fieldMousePos.X, fieldMousePos.Y].value <= 8)
                     {
-                        foreach (Point pos in getAround9PosList(fieldMousePos2))
+                        foreach (Point pos in getAround9PosList(fieldMousePos))
                         {
                             if (fieldBlock[pos.X, pos.Y].state == FieldBlock.FIELD_STATE.CLOSE)
                             {
