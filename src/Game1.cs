@@ -226,7 +226,7 @@ namespace MineSweeperChaos
 
             lastMouseButtonPushed = nowMouseButtonPushed;
             mouseState = Mouse.GetState();
-            nowMouseButtonPushed = (mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed) ? true : false;
+            nowMouseButtonPushed = (mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed);
 
             // Integer division truncates toward zero, so the cursor within 15 px left of or above
             // the field still maps to column or row 0. Every use below is guarded by a pixel-range
@@ -773,9 +773,8 @@ namespace MineSweeperChaos
                     while(diggingCount-- > 0 && diggingList.Count > 0)
                     {
                         int diggingIndex = rand.Next(diggingList.Count);
-                        // The +8 is half of FIELD_BLOCK_SIZE, so the loose number spawns at the
-                        // tile's centre.
-                        Vector2 diggingScreenPos = FIELD_ZERO_POS + new Vector2(diggingList[diggingIndex].X * FIELD_BLOCK_SIZE + 8, diggingList[diggingIndex].Y * FIELD_BLOCK_SIZE + 8);
+                        // The loose number spawns at the tile's centre.
+                        Vector2 diggingScreenPos = FIELD_ZERO_POS + new Vector2(diggingList[diggingIndex].X * FIELD_BLOCK_SIZE + FIELD_BLOCK_SIZE / 2, diggingList[diggingIndex].Y * FIELD_BLOCK_SIZE + FIELD_BLOCK_SIZE / 2);
                         ObjectNumber number = new ObjectNumber(diggingScreenPos);
                         number.Load(fieldBlock[diggingList[diggingIndex].X, diggingList[diggingIndex].Y].value, _screenManager.GraphicsDevice, effect.PhysicsSimulator, _screenManager.ContentManager);
                         effect._numbers.Add(number);
@@ -980,7 +979,7 @@ namespace MineSweeperChaos
                     //  物理演算（ブロックを散らばらせる処理）
                     else
                     {
-                        Vector2 position = new Microsoft.Xna.Framework.Vector2(Mouse.GetState().X, Mouse.GetState().Y);
+                        Vector2 position = new Vector2(Mouse.GetState().X, Mouse.GetState().Y);
 
                         // The block is knocked away from the cursor. If the cursor is exactly on
                         // the tile centre, it is moved 1 px diagonally at random, so the distance
@@ -990,7 +989,7 @@ namespace MineSweeperChaos
                         {
                             int x = Mouse.GetState().X + ((rand.Next(2) == 0) ? -1 : 1);
                             int y = Mouse.GetState().Y + ((rand.Next(2) == 0) ? -1 : 1);
-                            position = new Microsoft.Xna.Framework.Vector2(x, y);   //  マウスカーソルがブロック中心位置に重なっている場合は、位置をずらす(distanceがゼロ以上になる)
+                            position = new Vector2(x, y);   //  マウスカーソルがブロック中心位置に重なっている場合は、位置をずらす(distanceがゼロ以上になる)
                         }
                         ObjectBlock block = new ObjectBlock(new Vector2(FIELD_ZERO_POS.X + p.X * FIELD_BLOCK_SIZE + FIELD_BLOCK_SIZE / 2, FIELD_ZERO_POS.Y + p.Y * FIELD_BLOCK_SIZE + FIELD_BLOCK_SIZE / 2));
                         block.Load(_screenManager.GraphicsDevice, effect.PhysicsSimulator, _screenManager.ContentManager, position);
