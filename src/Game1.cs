@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -719,7 +720,7 @@ namespace MineSweeperChaos
 
             //  残り地雷
             // A flag counts while it stands on the board. Once its body is let fall, it marks no cell.
-            int restMine = game_init_mines - (setFlagCounter + effect._flags.FindAll(flag => flag.Body.IsStatic).Count);
+            int restMine = game_init_mines - (setFlagCounter + effect._flags.Count(flag => flag.Body.IsStatic));
             DrawNumber(REST_MINES_POS + new Vector2(0 * NUMBER_SIZE_WIDTH, 0), Math.Abs(restMine) / 100);
             DrawNumber(REST_MINES_POS + new Vector2(1 * NUMBER_SIZE_WIDTH, 0), Math.Abs(restMine) % 100 / 10);
             DrawNumber(REST_MINES_POS + new Vector2(2 * NUMBER_SIZE_WIDTH, 0), Math.Abs(restMine) % 10);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using FarseerGames.AdvancedSamplesXNA.EffectScreen;
@@ -137,7 +138,7 @@ namespace MineSweeperChaos.Tests
 
         public int RestMines()
         {
-            return On(() => (int)F("game_init_mines") - ((int)F("setFlagCounter") + Effect._flags.FindAll(flag => flag.Body.IsStatic).Count));
+            return On(() => (int)F("game_init_mines") - ((int)F("setFlagCounter") + Effect._flags.Count(flag => flag.Body.IsStatic)));
         }
 
         /// <summary>A copy of the cells of the board in play.</summary>
